@@ -1,0 +1,9 @@
+namespace ReUnlocker.Models
+{
+    /// <summary>
+    /// Base class of the registry rows, such as RegistryEntry.
+    /// </summary>
+    public class RegistryItem
+    {
+    }
+}
