@@ -145,13 +145,7 @@ namespace ReUnlocker.UI
                 return "Обфускация/загрузка кода";
             }
 
-            var baselineReason = GetBaselineMismatchReason();
-            if (!string.IsNullOrEmpty(baselineReason))
-            {
-                return baselineReason;
-            }
-
-            return string.Empty;
+            return GetBaselineMismatchReason();
         }
 
         private string GetBaselineMismatchReason()
